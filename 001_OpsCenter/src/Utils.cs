@@ -3,9 +3,6 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Windows.Forms;
-using static OpsCenter.Operations;
-using agk;
-using TranslationByMarkedStringRelease;
 using System.IO.Compression;
 using OpsCenter.Sources.generated.v3;
 

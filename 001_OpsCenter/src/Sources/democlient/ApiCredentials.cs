@@ -5,7 +5,6 @@ using OpsCenter.Sources.democlient.rest;
 using System.Threading.Tasks;
 using OpsCenter.Sources.generated.v3;
 using System.Globalization;
-using OpsCenter.Properties;
 using Microsoft.Win32;
 using System.Net.Http.Headers;
 
@@ -95,7 +94,9 @@ namespace OpsCenter.Sources.democlient
                     };
                 string destinationUrl = ApiClient.MontaURL(Program._baseUrlAuth, queryParams);
                 // On .NET Framework, Process.Start with a URL opens the default browser.
-                Process.Start(destinationUrl);
+                // Under Mono that call throws Win32Exception; xdg-open then opens the page.
+                try { Process.Start(destinationUrl); }
+                catch (System.ComponentModel.Win32Exception) { Process.Start("xdg-open", destinationUrl); }
 
                 // The modal dialog blocks until the user enters the code returned after login. An
                 // empty code skips token generation.
@@ -109,7 +110,7 @@ namespace OpsCenter.Sources.democlient
             }
 
             // Returning here leaves the registry and the shared credentials unchanged.
-            if (token.AccessToken == null) return null;
+            if (token?.AccessToken == null) return null;
 
             // The saved expiry is computed from now plus ExpiresIn, not taken from ExpireToken.
             Credencial_Salvar(token);

@@ -10,16 +10,13 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using DORLATIA_Translation_Loader;
+using AGK_Translation_Loader;
 using DotSpatial.Data;
 using DotSpatial.Projections;
 using DotSpatial.Topology;
 using OpsCenter.Sources.generated.v3;
 using OpsCenter.Sources.democlient.rest;
 using OpsCenter.Sources.democlient.utils;
-using OpsCenter.Sources.generated.v3.errors;
-using Deere_Ops;
-using OpsCenter.Sources.democlient.rawservices;
 using Point = OpsCenter.Sources.generated.v3.Point;
 using Polygon = OpsCenter.Sources.generated.v3.Polygon;
 
@@ -327,7 +324,7 @@ namespace OpsCenter.Sources.democlient.brokers
 
         public static void download (FieldOperation fieldOperation, string outputPath, string outputFilename)
         {
-            var presignedUrl = getDownloadUrl(fieldOperation);
+            var presignedUrl = getDownloadUrl(getDownloadUrl(fieldOperation));
             var fileContent = retrieveFileContent(presignedUrl);
             FileWriter.writeToFile(fileContent, outputPath, outputFilename);
         }
@@ -386,7 +383,12 @@ namespace OpsCenter.Sources.democlient.brokers
                 .addHeader(new HttpHeader("Accept", "application/vnd.deere.axiom.v3+json"))
                 .build();
 
-            return null;
+            // Program._client follows the redirect, so the answer's request holds the file's address.
+            HttpResponseMessage response;
+            while((response = Program._apiClient.Execute(request)).StatusCode == HttpStatusCode.Accepted)
+                sleep((int)intervalCalc.getNextIntervalInMillis());
+
+            return response.StatusCode == HttpStatusCode.OK ? response.RequestMessage.RequestUri.AbsoluteUri : null;
         }
 
         public static Stream retrieveFileContent (string presignedUrl)
@@ -396,7 +398,8 @@ namespace OpsCenter.Sources.democlient.brokers
                .addHeader(new HttpHeader("Accept", "application/vnd.deere.axiom.v3+json"))
                .build();
 
-            return null;
+            HttpResponseMessage response = Program._apiClient.Execute(request);
+            return response.StatusCode == HttpStatusCode.OK ? response.Content.ReadAsStreamAsync().GetAwaiter().GetResult() : null;
         }
 
         /// <summary>
