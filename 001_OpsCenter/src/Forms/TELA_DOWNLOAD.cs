@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -45,8 +46,7 @@ namespace OpsCenter
             Mostra(I18n.TXT("@OPC_status_Lendo"));
             Program.LCFT.Clear();
             await Task.Run(() => Program.Analisa_Conteudo());
-            foreach(CFT item in Program.LCFT)
-                lista.Items.Add(item.tarefaFULL);
+            lista.Items.AddRange(Program.LCFT.Select(item => item.tarefaFULL).ToArray());
             Mostra(string.Format(I18n.TXT("@OPC_status_Itens"), Program.LCFT.Count));
         }
 
