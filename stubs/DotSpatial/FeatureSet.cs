@@ -17,7 +17,7 @@ namespace DotSpatial.Topology
 {
     public enum FeatureType { Point, Line, Polygon }
 
-    public enum CoordinateType { Regular, M, Z }
+    public enum CoordinateType { Regular }
 
     public class Coordinate
     {

@@ -17,7 +17,7 @@ namespace OpsCenter.Sources.democlient.rest
     /// </summary>
     public class ApiClient
     {
-        internal static int _esperaSHP = 1000;
+        private const int esperaSHP = 1000;
 
         [DataContract]
         private class Pagina<T> : Resource
@@ -83,7 +83,7 @@ namespace OpsCenter.Sources.democlient.rest
             for(int i = 0; i < tries; i++)
             {
                 if(i > 0)
-                    Thread.Sleep(_esperaSHP);
+                    Thread.Sleep(esperaSHP);
                 response = Execute(new RestRequest { Url = uri, Method = HttpMethod.Get, Accept = "application/vnd.deere.axiom.v3+json" });
                 if(response.StatusCode != HttpStatusCode.Accepted)
                     break;
