@@ -99,6 +99,14 @@ namespace OpsCenter.Sources.democlient.rest
             var message = new HttpRequestMessage(request.Method, request.Url);
             if(request.Accept != null)
                 message.Headers.Accept.ParseAdd(request.Accept);
+            return Send(message);
+        }
+
+        /// <summary>
+        /// Waits on a pool thread for the answer's headers, so that no caller's context deadlocks.
+        /// </summary>
+        private static HttpResponseMessage Send (HttpRequestMessage message)
+        {
             return Task.Run(() => Program._client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead)).GetAwaiter().GetResult();
         }
 
@@ -112,12 +120,12 @@ namespace OpsCenter.Sources.democlient.rest
             {
                 Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new { name = fileName }), System.Text.Encoding.UTF8, "application/json")
             };
-            HttpResponseMessage response = Task.Run(() => Program._client.SendAsync(post)).GetAwaiter().GetResult();
+            HttpResponseMessage response = Send(post);
             if(response.StatusCode != HttpStatusCode.Created)
                 return response.StatusCode;
             var put = new HttpRequestMessage(HttpMethod.Put, response.Headers.Location) { Content = new ByteArrayContent(bytes) };
             put.Content.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
-            return Task.Run(() => Program._client.SendAsync(put)).GetAwaiter().GetResult().StatusCode;
+            return Send(put).StatusCode;
         }
     }
 }
