@@ -80,6 +80,7 @@ namespace OpsCenter {
             }
             else {
                 valor = reg.GetValue(null)?.ToString() ?? "";
+                reg.Close();
             }
 
             return valor;
@@ -99,6 +100,7 @@ namespace OpsCenter {
             if (valor != null && valorReg != valor) {
                 reg.SetValue(null, valor);
             }
+            reg.Close();
         }
     }
 }

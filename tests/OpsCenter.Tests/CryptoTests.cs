@@ -41,6 +41,7 @@ namespace OpsCenter.Tests
             byte[] secret = { 1, 2, 3, 4 };
             byte[] decrypted = ACryptoManager.DecryptAsymmetric(ACryptoManager.EncryptAsymmetric(secret, publicKey), privateKey);
             Assert.Equal(secret, decrypted);
+            Assert.NotEqual(ACryptoManager.EncryptAsymmetric(secret, publicKey), ACryptoManager.EncryptAsymmetric(secret, publicKey));
         }
 
         private static Stream Pem (object key)

@@ -79,6 +79,10 @@ namespace OpsCenter.Tests
             Assert.Equal(new[] { -47.90, -47.89 }, linha.Coordinates.Select(c => c.X));
             var curva = Shapefile.ReadAllFeatures(Program._dirDados + arquivos[2]).Single().Geometry;
             Assert.Equal(new[] { -15.800, -15.803, -15.805 }, curva.Coordinates.Select(c => c.Y));
+
+            Program.LCFT[0].talhao = "Talhao 7/A";
+            ShapefileDownloadBroker.DownloadBoundary(Program.LCFT[0]);
+            Assert.True(File.Exists(Program._dirDados + "OPC [Cliente Norte]-[Fazenda Boa Vista]-[Talhao 7-A] - (Limites).shp"));
         }
 
         [Fact]

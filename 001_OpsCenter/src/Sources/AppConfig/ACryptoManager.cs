@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows.Forms;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Encodings;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Modes;
@@ -12,7 +13,7 @@ using Org.BouncyCastle.Security;
 namespace OpsCenter.Sources.AppConfig
 {
     /// <summary>
-    /// RSA helpers on BouncyCastle: PEM key loading, raw RSA block encryption and SHA-512 RSA
+    /// RSA helpers on BouncyCastle: PEM key loading, RSA-OAEP block encryption and SHA-512 RSA
     /// signatures.
     /// </summary>
     public static class ACryptoManager
@@ -45,9 +46,9 @@ namespace OpsCenter.Sources.AppConfig
 
         public static byte[] EncryptAsymmetric (byte[] plainText, AsymmetricKeyParameter publicKey)
         {
-            // RsaEngine adds no padding and handles one block. Input larger than the key modulus
-            // throws.
-            var encryptEngine = new RsaEngine();
+            // OAEP pads each block at random, so the same input never gives the same cipher. It
+            // handles one block; input longer than the key size less the padding throws.
+            var encryptEngine = new OaepEncoding(new RsaEngine());
             encryptEngine.Init(true, publicKey);
             byte[] hexEncodedCipher = encryptEngine.ProcessBlock(plainText, 0, plainText.Length);
             return hexEncodedCipher;
@@ -55,7 +56,7 @@ namespace OpsCenter.Sources.AppConfig
 
         public static byte[] DecryptAsymmetric (byte[] encrypted, AsymmetricKeyParameter privateKey)
         {
-            var decryptEngine = new RsaEngine();
+            var decryptEngine = new OaepEncoding(new RsaEngine());
             decryptEngine.Init(false, privateKey);
             return decryptEngine.ProcessBlock(encrypted, 0, encrypted.Length);
         }

@@ -136,10 +136,10 @@ namespace OpsCenter.Sources.democlient.brokers
 
         public static void DownloadBoundary (CFT dados)
         {
-            // Here dots are dropped and backslashes become hyphens; forward slashes are kept.
-            string vCliente = dados.cliente.Replace(".", "").Replace("\\", "-");
-            string vFazenda = dados.fazenda.Replace(".", "").Replace("\\", "-");
-            string vTalhao = dados.talhao.Replace(".", "").Replace("\\", "-");
+            // Dots are dropped and slashes become hyphens, as in DownloadSHPOperacao.
+            string vCliente = dados.cliente.Replace(".", "").Replace("/", "-").Replace("\\", "-");
+            string vFazenda = dados.fazenda.Replace(".", "").Replace("/", "-").Replace("\\", "-");
+            string vTalhao = dados.talhao.Replace(".", "").Replace("/", "-").Replace("\\", "-");
             List<Boundary> vLimites = dados.limites;
             string vSaida = "OPC [" + vCliente + "]-[" + vFazenda + "]-[" + vTalhao + "] - (" + I18n.TXT("@OPC_LIMITES") + ").shp";
 
@@ -301,6 +301,7 @@ namespace OpsCenter.Sources.democlient.brokers
             // the user is warned.
             if(vResponse == null || vResponse.StatusCode == HttpStatusCode.Accepted)
             {
+                vResponse?.Dispose();
                 MessageBox.Show(I18n.TXT("@OPC_ERRO_TIMEOUT_SHP"), Program._app, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 status = HttpStatusCode.RequestTimeout;
                 return null;
@@ -315,6 +316,7 @@ namespace OpsCenter.Sources.democlient.brokers
                 // ZipArchive disposes it.
                 vRetorno = vResponse.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
             }
+            else vResponse.Dispose();
             return vRetorno;
         }
 

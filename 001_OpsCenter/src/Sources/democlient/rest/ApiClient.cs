@@ -83,7 +83,10 @@ namespace OpsCenter.Sources.democlient.rest
             for(int i = 0; i < tries; i++)
             {
                 if(i > 0)
+                {
+                    response.Dispose();
                     Thread.Sleep(esperaSHP);
+                }
                 response = Execute(new RestRequest { Url = uri, Method = HttpMethod.Get, Accept = "application/vnd.deere.axiom.v3+json" });
                 if(response.StatusCode != HttpStatusCode.Accepted)
                     break;
