@@ -43,7 +43,7 @@ namespace OpsCenter.Sources.AppConfig
             var cipher = new GcmBlockCipher(new AesEngine());
             // A 128-bit tag, matching macSize. Example: 10 plaintext bytes give 64 + 64 + 26 = 154
             // output bytes.
-            var aeadParameters = new AeadParameters(new KeyParameter(key), 128, nonce);
+            var aeadParameters = new AeadParameters(new KeyParameter(key), macSize * 8, nonce);
             cipher.Init(true, aeadParameters);
             var cipherText = new byte[cipher.GetOutputSize(plainText.Length)];
             var len = cipher.ProcessBytes(plainText, 0, plainText.Length, cipherText, 0);
@@ -72,7 +72,7 @@ namespace OpsCenter.Sources.AppConfig
                     var salt = binaryReader.ReadBytes(saltSize);
                     var key = DeriveKey(password, salt);
                     var cipher = new GcmBlockCipher(new AesEngine());
-                    var aeadParameters = new AeadParameters(new KeyParameter(key), 128, nonce);
+                    var aeadParameters = new AeadParameters(new KeyParameter(key), macSize * 8, nonce);
                     cipher.Init(false, aeadParameters);
                     // This reads the bytes left after the nonce and salt. DoFinal throws
                     // InvalidCipherTextException when the tag does not match, such as with a wrong

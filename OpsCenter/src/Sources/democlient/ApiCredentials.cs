@@ -51,8 +51,7 @@ namespace OpsCenter.Sources.democlient
             string clientSecret = Program._clientSecret;
 
             // Verifica se existe  no Registro
-            ApiCredentials _apiCredentials = new ApiCredentials();
-            _apiCredentials = Credencial_Ler();
+            ApiCredentials _apiCredentials = Credencial_Ler();
             if (_apiCredentials != null)
             {
                 _apiCredentials.ClientId = clientId;
@@ -139,8 +138,7 @@ namespace OpsCenter.Sources.democlient
                         {"redirect_uri",callback},
                         {"grant_type",grantType}
                     };
-            string response = await apiClient.POST(url, dictBody);
-            var json = response;
+            string json = await apiClient.POST(url, dictBody);
 
             if (json == null) return null;
 
@@ -163,8 +161,7 @@ namespace OpsCenter.Sources.democlient
                         {"client_secret",clientSecret},
                         {"refresh_token",refresh},
                     };
-            string response = await apiClient.POST(url, dicBody);
-            var json = response;
+            string json = await apiClient.POST(url, dicBody);
 
             if (json == null)
                 return null;
@@ -214,9 +211,7 @@ namespace OpsCenter.Sources.democlient
                 return null;
             }
 
-            var mDat = mExp?.ToString() ?? "";
-
-            string Exp = mDat;
+            string Exp = mExp?.ToString() ?? "";
 
             if (!string.IsNullOrEmpty(Exp))
             {

@@ -140,7 +140,6 @@ namespace OpsCenter.Sources.democlient.brokers
             string vCliente = dados.cliente.Replace(".", "").Replace("/", "-").Replace("\\", "-");
             string vFazenda = dados.fazenda.Replace(".", "").Replace("/", "-").Replace("\\", "-");
             string vTalhao = dados.talhao.Replace(".", "").Replace("/", "-").Replace("\\", "-");
-            List<Boundary> vLimites = dados.limites;
             string vSaida = "OPC [" + vCliente + "]-[" + vFazenda + "]-[" + vTalhao + "] - (" + I18n.TXT("@OPC_LIMITES") + ").shp";
 
             TELA_DOWNLOAD.UpdateStatusBar(I18n.TXT("@OPC_status_Convertendo") + ": " + dados.tarefaFULL);
@@ -296,7 +295,7 @@ namespace OpsCenter.Sources.democlient.brokers
                 Method = HttpMethod.Get,
                 Accept = "application/vnd.deere.axiom.v3+json"
             };
-            HttpResponseMessage vResponse = Program._apiClient.ExecuteWithRetrySHP(shapeUri, 3);
+            HttpResponseMessage vResponse = Program._apiClient.ExecuteWithRetrySHP(vPedidoSHP, 3);
             // 202 Accepted means the file is still being prepared. It is treated as a timeout and
             // the user is warned.
             if(vResponse == null || vResponse.StatusCode == HttpStatusCode.Accepted)

@@ -77,7 +77,7 @@ namespace OpsCenter.Sources.democlient.rest
         /// Asks again while the answer is 202 (the file is still being made), up to tries times,
         /// and returns the last answer; a redirect is followed to the file.
         /// </summary>
-        public HttpResponseMessage ExecuteWithRetrySHP (string uri, int tries)
+        public HttpResponseMessage ExecuteWithRetrySHP (RestRequest request, int tries)
         {
             HttpResponseMessage response = null;
             for(int i = 0; i < tries; i++)
@@ -87,7 +87,7 @@ namespace OpsCenter.Sources.democlient.rest
                     response.Dispose();
                     Thread.Sleep(esperaSHP);
                 }
-                response = Execute(new RestRequest { Url = uri, Method = HttpMethod.Get, Accept = "application/vnd.deere.axiom.v3+json" });
+                response = Execute(request);
                 if(response.StatusCode != HttpStatusCode.Accepted)
                     break;
             }
